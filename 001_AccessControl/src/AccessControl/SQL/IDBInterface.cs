@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace AccessControl.SQL
+{
+    public interface IDBInterface
+    {
+        SQLiteConnection CreateConnection();
+    }
+}
