@@ -43,7 +43,7 @@ namespace AccessControl.SQL
             dbConnection.CreateTable<ConfiguracionCampos>();
         }
 
-        public void Save(object e)
+        public void Save<T>(T e)
         {
             dbConnection.Insert(e);
         }
