@@ -75,6 +75,7 @@ namespace Lorlatec.Security.AccessControl
         {
             this.CheckExpiration();
             AccessControlModule.CheckOperation();
+            this.Dispose();
             // Row.Delete only marks the row as deleted, and Update then writes the removal to the
             // data source.
             this.Table.Rows.Find(this._Id).Delete();
