@@ -186,67 +186,70 @@ namespace AccessControl.View
         /// </summary>
         private void FillContacto()
         {
+            // GenerarFormulario adds a row only for each named field, in field order, so the next
+            // named field reads the next row.
+            int fila = 0;
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo1))
             {
                 // Each row added by AddRowForm holds the label at child 0 and the entry at child
                 // 1, so this cast reads the entry, and both methods must keep that layout.
-                Contacto.campo1 = ((CustomEntry)((StackLayout)stkScroll.Children[0]).Children[1]).Text;
+                Contacto.campo1 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo2))
             {
-                Contacto.campo2 = ((CustomEntry)((StackLayout)stkScroll.Children[1]).Children[1]).Text;
+                Contacto.campo2 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo3))
             {
-                Contacto.campo3 = ((CustomEntry)((StackLayout)stkScroll.Children[2]).Children[1]).Text;
+                Contacto.campo3 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo4))
             {
-                Contacto.campo4 = ((CustomEntry)((StackLayout)stkScroll.Children[3]).Children[1]).Text;
+                Contacto.campo4 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo5))
             {
-                Contacto.campo5 = ((CustomEntry)((StackLayout)stkScroll.Children[4]).Children[1]).Text;
+                Contacto.campo5 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo6))
             {
-                Contacto.campo6 = ((CustomEntry)((StackLayout)stkScroll.Children[5]).Children[1]).Text;
+                Contacto.campo6 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo7))
             {
-                Contacto.campo7 = ((CustomEntry)((StackLayout)stkScroll.Children[6]).Children[1]).Text;
+                Contacto.campo7 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo8))
             {
-                Contacto.campo8 = ((CustomEntry)((StackLayout)stkScroll.Children[7]).Children[1]).Text;
+                Contacto.campo8 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo9))
             {
-                Contacto.campo9 = ((CustomEntry)((StackLayout)stkScroll.Children[8]).Children[1]).Text;
+                Contacto.campo9 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo10))
             {
-                Contacto.campo10 = ((CustomEntry)((StackLayout)stkScroll.Children[9]).Children[1]).Text;
+                Contacto.campo10 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo11))
             {
-                Contacto.campo11 = ((CustomEntry)((StackLayout)stkScroll.Children[10]).Children[1]).Text;
+                Contacto.campo11 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo12))
             {
-                Contacto.campo12 = ((CustomEntry)((StackLayout)stkScroll.Children[11]).Children[1]).Text;
+                Contacto.campo12 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo13))
             {
-                Contacto.campo13 = ((CustomEntry)((StackLayout)stkScroll.Children[12]).Children[1]).Text;
+                Contacto.campo13 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo14))
             {
-                Contacto.campo14 = ((CustomEntry)((StackLayout)stkScroll.Children[13]).Children[1]).Text;
+                Contacto.campo14 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
             if (!string.IsNullOrEmpty(ConfiguracionCampos.nombreCampo15))
             {
-                Contacto.campo15 = ((CustomEntry)((StackLayout)stkScroll.Children[14]).Children[1]).Text;
+                Contacto.campo15 = ((CustomEntry)((StackLayout)stkScroll.Children[fila++]).Children[1]).Text;
             }
         }
 
