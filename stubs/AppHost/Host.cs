@@ -47,7 +47,7 @@ namespace AppHost
             MessagingCenter.Unsubscribe<string, string>("zebra", "barcode");
         }
 
-        // Carries out one command and prints the screen; returns all that it printed.
+        // Carries out one command (none: only prints) and prints the screen; returns all that it printed.
         public string Run(string command)
         {
             printed.Clear();
@@ -64,6 +64,7 @@ namespace AppHost
                 case "back": Execute(Back); break;
                 case "yes":
                 case "no": Execute(() => Answer(verb == "yes")); break;
+                case "": break;
                 default: Print("? " + Commands); break;
             }
             PrintScreen();
