@@ -184,7 +184,7 @@ namespace AccessControl.Tests
         }
 
         [Fact]
-        public void SavingOfflineStoresTheReadingAndAutosaveSavesAtOnce()
+        public void SavingOfflineStoresTheReadingInTheLocalStore()
         {
             Control(online: false);
             Do("zebra " + DniJuan, "tap ENTRADA", "tap GUARDAR");
