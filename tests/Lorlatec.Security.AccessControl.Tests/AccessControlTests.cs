@@ -222,23 +222,33 @@ namespace Lorlatec.Security.AccessControl.Tests
 			Assert.True(Dropped.IsExpired);
 
 			// A row stored meanwhile under the key of a new group makes the save fail.
-			Group Clashing = new Group(Name("group"), null);
-			string Stored = Name("stored");
-			using (NpgsqlConnection Connection = new NpgsqlConnection(ConnectionString))
+			string Clash()
 			{
-				Connection.Open();
-				NpgsqlCommand Command = new NpgsqlCommand("insert into \"TGroup\" (\"GroupID\", \"Caption\") values (@id, @caption)", Connection);
-				Command.Parameters.AddWithValue("id", ((IEntity)Clashing).EntityId);
-				Command.Parameters.AddWithValue("caption", Stored);
-				Command.ExecuteNonQuery();
+				Group Clashing = new Group(Name("group"), null);
+				string Stored = Name("stored");
+				using (NpgsqlConnection Connection = new NpgsqlConnection(ConnectionString))
+				{
+					Connection.Open();
+					NpgsqlCommand Command = new NpgsqlCommand("insert into \"TGroup\" (\"GroupID\", \"Caption\") values (@id, @caption)", Connection);
+					Command.Parameters.AddWithValue("id", ((IEntity)Clashing).EntityId);
+					Command.Parameters.AddWithValue("caption", Stored);
+					Command.ExecuteNonQuery();
+				}
+				return Stored;
 			}
+			string Stored = Clash();
 
 			Refused(() => AccessControlModule.Update());
 
-			Assert.Null(AccessControlModule.UserAccount);
-			AccessControlModule.LoginUser("admin", "admin");
+			Assert.Equal("admin", AccessControlModule.UserAccount.Login);
 			Assert.Equal(Stored, AccessControlModule.Groups.Single(g => g.Caption == Stored).Caption);
 			Assert.False(AccessControlModule.HasChanges);
+
+			// When the reload fails too, the save's own error is still the one reported.
+			Clash();
+			Settings.ConnectionString = ConnectionString.Replace("accesscontrol_test", "accesscontrol_missing");
+			Exception Error = Assert.Throws<AccessControlException>(() => AccessControlModule.Update()).InnerException;
+			Assert.Equal(PostgresErrorCodes.UniqueViolation, Assert.IsType<PostgresException>(Error).SqlState);
 		}
 
 		[Fact]

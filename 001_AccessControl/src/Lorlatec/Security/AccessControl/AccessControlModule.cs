@@ -151,7 +151,17 @@ namespace Lorlatec.Security.AccessControl
 			}
 			catch (Exception ex)
 			{
-				Initialize();
+				// The reload keeps the logged-in account; should the reload fail as well, the save's
+				// own error is still the one reported.
+				Account User = _UserAccount;
+				try
+				{
+					Initialize();
+					_UserAccount = User;
+				}
+				catch
+				{
+				}
 				throw new AccessControlException("Ошибка синхронизации с источником данных", ex);
 			}			
 		}

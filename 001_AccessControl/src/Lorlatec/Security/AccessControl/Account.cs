@@ -26,14 +26,14 @@ namespace Lorlatec.Security.AccessControl
 			if (!AccessControlModule.UserAccount.IsAdministrative && AccessControlModule.UserAccount._Id != _Id)
 				throw new AccessControlException("Нет полномочий читать это свойство.");
 		}
-		static void CheckLogin(string Login)
+		void CheckLogin(string Login)
 		{
 			if (Login == null || Login == "")
 				throw new AccessControlException("Логин не может быть пустым.");
 			if (Login.Length > 50)
 				throw new AccessControlException("Логин не может быть длиннее 50 символов.");
 			foreach (Account Account in AccessControlModule.Accounts)
-				if (Account.Login == Login)
+				if (Account.Login == Login && Account != this)
 					throw new AccessControlException("Логин должен быть уникальным.");
 		}
 		static void CheckPassword(string Password)
