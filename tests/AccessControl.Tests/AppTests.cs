@@ -8,6 +8,7 @@ using AccessControl.SQL;
 using AppHost;
 using BackendServer;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 
 namespace AccessControl.Tests
@@ -19,10 +20,13 @@ namespace AccessControl.Tests
         readonly WebApplication servidor;
         readonly string datos = Directory.CreateTempSubdirectory().FullName;
         Host host;
+        bool subidasFallan;
 
         public AppTests()
         {
             servidor = Servidor.Crear("http://127.0.0.1:0", Path.Combine(AppContext.BaseDirectory, "datos.json"));
+            // Once a test sets subidasFallan, every upload is answered with a failure status and no error header.
+            servidor.Use((context, next) => subidasFallan && context.Request.Method == "POST" ? Results.StatusCode(503).ExecuteAsync(context) : next(context));
             servidor.StartAsync().Wait();
             SessionHelper.SERVER_URL = servidor.Urls.First();
             host = new Host(datos, TextWriter.Null);
@@ -231,6 +235,11 @@ namespace AccessControl.Tests
             Assert.Empty(Db.FindLecturas());
             Assert.NotNull(LecturaEnServidor(2, 1, true));
             Assert.Equal(3, Db.GetTotalContactos());
+
+            Do("zebra ENT-0099", "tap GUARDAR");
+            subidasFallan = true;
+            Assert.Contains("Error llamando al servicio", Do("tap sync.png"));
+            Assert.Single(Db.FindLecturas());
         }
 
         [Fact]

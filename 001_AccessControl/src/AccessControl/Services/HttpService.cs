@@ -32,6 +32,7 @@ namespace AccessControl.Services
                 {
                     throw new Exception(error);
                 }
+                throw new Exception((int)message.StatusCode + " " + message.ReasonPhrase);
             }
 
             return message.Content.ReadAsStringAsync().Result;
@@ -68,6 +69,7 @@ namespace AccessControl.Services
                     {
                         throw new Exception(error);
                     }
+                    throw new Exception((int)message.StatusCode + " " + message.ReasonPhrase);
                 }
 
                 

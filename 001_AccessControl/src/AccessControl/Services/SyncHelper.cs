@@ -40,10 +40,10 @@ namespace AccessControl.Services
                 {
                     hud.Show("Sincronizando contactos");
 
-                    db.RemoveAll<Contacto>();
-
                     List<Contacto> contactos = await EventoService.FindContactosBy(e);
                     hud.Show(contactos.Count + " contactos encontrados");
+
+                    db.RemoveAll<Contacto>();
 
                     foreach (Contacto c in contactos)
                     {
@@ -52,10 +52,10 @@ namespace AccessControl.Services
 
                     hud.Show("Sincronizando lista blanca");
 
-                    db.RemoveAll<ListaBlanca>();
-
                     List<ListaBlanca> listaBlanca = await EventoService.FindListaBlancaBy(e);
                     hud.Show(listaBlanca.Count + " registros encontrados en lista blanca");
+
+                    db.RemoveAll<ListaBlanca>();
 
                     foreach (ListaBlanca c in listaBlanca)
                     {
