@@ -157,6 +157,7 @@ namespace AccessControl.Tests
             Assert.Contains("=== Control ===", control);
             Assert.Contains("Lectura correcta", control);
             Assert.Contains("Nombre : Juan Pérez\nFila 3\nEmpresa : Clínica Norte\nMédico\n", control.Replace("\r", ""));
+            Assert.Contains("María Gómez", Do("zebra ENT-0042"));
         }
 
         [Fact]
@@ -185,6 +186,9 @@ namespace AccessControl.Tests
             Assert.Contains("Lectura correcta", Do("tap LIMPIAR", "tap ENTRADA", "zebra ENT-0042"));
             Assert.Contains("Contacto ya leído", Do("tap GUARDAR", "zebra ENT-0042"));
             Assert.Contains("Lectura correcta", Do("tap SALIDA", "zebra ENT-0042"));
+
+            subidasFallan = true;
+            Assert.Contains("Error grabando lectura", Do("tap LIMPIAR", "zebra ENT-0042", "tap GUARDAR"));
         }
 
         [Fact]
@@ -209,6 +213,9 @@ namespace AccessControl.Tests
 
             Assert.Equal(2, Db.FindLecturas().Single().idContacto);
             Assert.Contains("Contacto ya leído", Do("zebra ENT-0042"));
+
+            Do("doubletap", "type txtClave=" + DateTime.Now.ToString("ddMM"), "tap ACEPTAR", "zebra ENT-0042");
+            Assert.Empty(Db.FindLecturas());
         }
 
         [Fact]
@@ -258,6 +265,9 @@ namespace AccessControl.Tests
             Assert.Equal(0, Db.FindConfiguracionLocal().iniciado);
             Assert.Empty(Db.FindLecturas());
             Assert.NotNull(LecturaEnServidor(2, 1, true));
+
+            Do("toggle swOnline", "tap COMENZAR", "doubletap", "type txtClave=" + DateTime.Now.ToString("ddMM"), "tap ACEPTAR");
+            Assert.Equal(0, Db.FindConfiguracionLocal().iniciado);
         }
 
         [Fact]

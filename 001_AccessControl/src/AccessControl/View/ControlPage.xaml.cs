@@ -65,8 +65,6 @@ namespace AccessControl.View
                     }),
                     NumberOfTapsRequired = 2
                 });
-
-                this.MessagingCenterSuscribe();
             }
         }
 
@@ -95,6 +93,7 @@ namespace AccessControl.View
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            this.MessagingCenterSuscribe();
 
             if (!string.IsNullOrEmpty(SessionHelper.SCAN_DATA))
             {
@@ -235,7 +234,16 @@ namespace AccessControl.View
 
             if (ConfiguracionLocal.online == 1)
             {
-                await EventoService.Update(new List<Lectura>() { lectura });
+                // An async void method's error passes by its caller's catch, so a failed upload is
+                // shown here.
+                try
+                {
+                    await EventoService.Update(new List<Lectura>() { lectura });
+                }
+                catch (Exception ex)
+                {
+                    await DisplayAlert("Atención!!!", "Error grabando lectura " + ex.Message, "Ok");
+                }
             }
             else
             {
@@ -310,8 +318,6 @@ namespace AccessControl.View
                 try
                 {
                     await SyncHelper.Sync(db, false);
-                    ConfiguracionLocal.iniciado = 0;
-                    db.Update(ConfiguracionLocal);
 
                 }
                 catch (Exception ex)
@@ -320,6 +326,8 @@ namespace AccessControl.View
                     return;
                 }
             }
+            ConfiguracionLocal.iniciado = 0;
+            db.Update(ConfiguracionLocal);
             await this.Navigation.PopModalAsync();
         }
 
@@ -398,6 +406,13 @@ namespace AccessControl.View
 
                 });
             });
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Only the page on screen reads the scanner's codes; OnAppearing subscribes again.
+            MessagingCenter.Unsubscribe<string, string>("zebra", "barcode");
         }
     }
 }
