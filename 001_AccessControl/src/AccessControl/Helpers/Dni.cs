@@ -59,6 +59,11 @@ namespace AccessControl.Helpers
                 dni.DNI = arrayDatosPersona[1].Trim();
                 dni.FechaNacimiento = arrayDatosPersona[7].Trim();
             }
+            else
+            {
+                dni.Error = true;
+                dni.ErrorMessage = "El DNI leído es inválido";
+            }
 
 
             return dni;
