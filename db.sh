@@ -11,12 +11,11 @@ fi
 BIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
 export PGHOST=127.0.0.1 PGPORT=5432 PGUSER=postgres PGPASSWORD=postgres
 if ! "$BIN/pg_isready" -q; then
-	DATA=/var/tmp/accesscontrol-pg
-	if [ ! -f "$DATA/PG_VERSION" ]; then
-		mkdir -p "$DATA" && chown postgres "$DATA"
-		su postgres -c "$BIN/initdb -D $DATA -A trust -U postgres" >/dev/null
-	fi
-	su postgres -c "$BIN/pg_ctl -D $DATA -l $DATA/log -o '-p 5432 -k /tmp -c listen_addresses=127.0.0.1' -w start" >/dev/null
+	# A new folder and socket place each start: a server of an earlier run, out of this network's
+	# reach or stopped without a shutdown, may still hold the lock of an older one.
+	DATA=$(mktemp -d /var/tmp/accesscontrol-pg.XXXXXX) && chown postgres "$DATA"
+	su postgres -c "$BIN/initdb -D $DATA -A trust -U postgres" >/dev/null
+	su postgres -c "$BIN/pg_ctl -D $DATA -l $DATA/log -o '-p 5432 -k $DATA -c listen_addresses=127.0.0.1' -w start" >/dev/null
 fi
 # A server that was already running may ask for a password: give the postgres user the one above.
 "$BIN/psql" -d postgres -c '' 2>/dev/null || su postgres -c "psql -q -c \"ALTER USER postgres PASSWORD 'postgres'\""
